@@ -18,10 +18,12 @@ public class ShopItemTests
     // A serialized field of the row, as the stand-in's prefab part filled it.
     private T Field<T>(string name)
     {
-        Type type = typeof(ShopItem);
-        while (type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic) == null)
-            type = type.BaseType;
-        return (T)type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row);
+        for (Type type = typeof(ShopItem); ; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            if (field != null)
+                return (T)field.GetValue(row);
+        }
     }
 
     private static T Priced<T>(T item, int cost, Currency currency = Currency.Coin) where T : Item
