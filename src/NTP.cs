@@ -7,6 +7,8 @@ using System.Net.Sockets;
 public class NTP : MonoBehaviour
 {
     private const int port = 123;
+    // An attempt with no reply within this time ends without a sync.
+    private static readonly TimeSpan replyTimeout = TimeSpan.FromSeconds(3);
 
     private static DateTime request;
     private static DateTime received;
@@ -16,6 +18,8 @@ public class NTP : MonoBehaviour
     private static bool connectDone;
     private static bool sendDone;
     private static bool receiveDone;
+    // Set by a socket call that failed; the attempt then ends without a sync.
+    private static bool failed;
 
     private static Socket client = null;
 
@@ -78,7 +82,8 @@ public class NTP : MonoBehaviour
     {
         if (client == null)
             return;
-        client.Shutdown(SocketShutdown.Both);
+        if (client.Connected)
+            client.Shutdown(SocketShutdown.Both);
         client.Close();
         client = null;
     }
@@ -90,6 +95,7 @@ public class NTP : MonoBehaviour
         connectDone = false;
         sendDone = false;
         receiveDone = false;
+        failed = false;
 
         // resolve the time server and open a UDP connection
         try
@@ -98,7 +104,7 @@ public class NTP : MonoBehaviour
             IPAddress address = hostInfo.AddressList[0];
             IPEndPoint remoteEP = new IPEndPoint(address, port);
 
-            client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            client = new Socket(address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
             client.BeginConnect(remoteEP, new AsyncCallback(ConnectCallback), client);
         }
         catch (Exception)
@@ -107,8 +113,13 @@ public class NTP : MonoBehaviour
             yield break;
         }
 
-        while (!connectDone)
+        while (!connectDone && !failed)
             yield return null;
+        if (failed)
+        {
+            CloseClient();
+            yield break;
+        }
 
         // client request: leap indicator 0, version 4, mode 3
         try
@@ -124,8 +135,13 @@ public class NTP : MonoBehaviour
             yield break;
         }
 
-        while (!sendDone)
+        while (!sendDone && !failed)
             yield return null;
+        if (failed)
+        {
+            CloseClient();
+            yield break;
+        }
 
         try
         {
@@ -138,8 +154,13 @@ public class NTP : MonoBehaviour
             yield break;
         }
 
-        while (!receiveDone)
+        while (!receiveDone && !failed && DateTime.UtcNow - request < replyTimeout)
             yield return null;
+        if (!receiveDone)
+        {
+            CloseClient();
+            yield break;
+        }
 
         CloseClient();
         SaveState();
@@ -155,6 +176,7 @@ public class NTP : MonoBehaviour
         }
         catch (Exception)
         {
+            failed = true;
         }
     }
 
@@ -168,6 +190,7 @@ public class NTP : MonoBehaviour
         }
         catch (Exception)
         {
+            failed = true;
         }
     }
 
@@ -215,6 +238,7 @@ public class NTP : MonoBehaviour
         }
         catch (Exception)
         {
+            failed = true;
         }
     }
 
@@ -236,6 +260,7 @@ public class NTP : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError(e.ToString());
+            failed = true;
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -91,6 +92,45 @@ public class NtpTests
         gameObject.SendMessage("OnApplicationPause", false);
         RunFramesUntilSyncEnds();
         Assert.True(NTP.UTCLastSync > first);
+
+        // An attempt whose receive fails (nothing listens on 127.0.0.2), whose connect is refused
+        // (the broadcast address) or that gets no reply ends, and the next resume syncs.
+        DateTime synced = NTP.UTCLastSync;
+        foreach (string address in new[] { "127.0.0.2", "255.255.255.255" })
+        {
+            PointPoolAt(address);
+            try
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                gameObject.SendMessage("OnApplicationPause", false);
+                RunFramesUntilSyncEnds();
+                Assert.True(watch.Elapsed.TotalSeconds < 1, "the failed attempt waited for a reply");
+            }
+            finally
+            {
+                PointPoolAt("127.0.0.1");
+            }
+        }
+        SignalServer("-STOP");
+        try
+        {
+            gameObject.SendMessage("OnApplicationPause", false);
+            RunFramesUntilSyncEnds();
+        }
+        finally
+        {
+            SignalServer("-CONT");
+        }
+        Assert.Equal(synced, NTP.UTCLastSync);
+        gameObject.SendMessage("OnApplicationPause", false);
+        RunFramesUntilSyncEnds();
+        Assert.True(NTP.UTCLastSync > synced);
+    }
+
+    // Points pool.ntp.org at the address in the hosts file that stubs/ntp/run.sh made.
+    private static void PointPoolAt(string address)
+    {
+        File.WriteAllText(Environment.GetEnvironmentVariable("NTP_HOSTS"), "127.0.0.1 localhost\n" + address + " pool.ntp.org\n");
     }
 }
 

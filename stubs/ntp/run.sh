@@ -10,8 +10,8 @@ dir=$(mktemp -d)
 printf 'local stratum 8\nallow 127.0.0.1\nbindaddress 127.0.0.1\ncmdport 0\npidfile %s/chronyd.pid\n' "$dir" > "$dir/chrony.conf"
 printf '127.0.0.1 localhost pool.ntp.org\n' > "$dir/hosts"
 faketime -f +5s chronyd -x -f "$dir/chrony.conf"
-# The tests stop and continue the server by this pid.
-export NTP_SERVER_PID=$(cat "$dir/chronyd.pid")
+# The tests stop and continue the server by this pid, and point pool.ntp.org elsewhere in this file.
+export NTP_SERVER_PID=$(cat "$dir/chronyd.pid") NTP_HOSTS="$dir/hosts"
 unshare -m sh -c 'mount --bind "$0" /etc/hosts && exec "$@"' "$dir/hosts" "$@"
 code=$?
 kill "$NTP_SERVER_PID"
