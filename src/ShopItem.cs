@@ -119,14 +119,11 @@ public class ShopItem : ShopItemSeparator
             {
                 m_description.enabled = true;
                 Locale locale = LocaleManager.Instance.locale;
-                // The result of this call is discarded. The description is actually built on the
-                // next line.
-                string.Format(locale.GetLocalisedString("CURRENCY_FORMAT"), new object[]
+                m_description.text = string.Format(locale.GetLocalisedString("CURRENCY_FORMAT"), new object[]
                 {
 					item_CurrencyPack.Amount.ToString(), 
                     locale.GetLocalisedString(CurrencyHelper.GetLanguageKey(item_CurrencyPack.CurrencyPackCurrency, item_CurrencyPack.Amount))
                 });
-                m_description.text = item_CurrencyPack.Amount.ToString() + " " + locale.GetLocalisedString(CurrencyHelper.GetLanguageKey(item_CurrencyPack.CurrencyPackCurrency, item_CurrencyPack.Amount));
             }
             else
             {
