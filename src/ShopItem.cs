@@ -36,13 +36,13 @@ public class ShopItem : ShopItemSeparator
             if (m_item is Item_Upgrade)
             {
 				m_upgradeBar.SetActive(true);
-				Item_Upgrade item = m_item as Item_Upgrade;
+				Item_Upgrade upgrade = m_item as Item_Upgrade;
                 for (int i = 0; i < m_upgradeNotches.Length; i++)
                 {
 					// Notches below the item's level are filled, each coloured by its own index
 					// rather than the level. With level 3 and five notches, notches 0-2 show blue,
 					// green and yellow, and 3-4 show empty.
-					m_upgradeNotches[i].spriteName = (i<item.GetLevel()) ? LevelToSpriteName(i) : "UpgradeNotchEmpty";
+					m_upgradeNotches[i].spriteName = (i<upgrade.GetLevel()) ? LevelToSpriteName(i) : "UpgradeNotchEmpty";
                 }
 				
             } else {
@@ -69,28 +69,26 @@ public class ShopItem : ShopItemSeparator
                 m_smallImage.enabled = true;
             }
             SetName(LocaleManager.Instance.locale.Localise(value.displayName));
-            Item_Product item2 = m_item as Item_Product;
+            Item_Product product = m_item as Item_Product;
             // An invalid item hides its price tag whatever its type. The product, unlocked and
             // free branches below are only reached for valid items.
             if (!m_item.IsValid)
             {
                 m_tag.SetActive(false);
             }
-            else if (item2 != null)
+            else if (product != null)
             {
-                string productFormattedCost = StoreManager.Instance.GetProductFormattedCost(item2);
+                string productFormattedCost = StoreManager.Instance.GetProductFormattedCost(product);
+                // A product's tag shows only when it can be bought and the store has returned
+                // a non-empty price string. When the product can be bought, the label is still
+                // set, even to an empty price.
+                m_tag.SetActive(product.Purchasable && !string.IsNullOrEmpty(productFormattedCost));
+                if (product.Purchasable)
                 {
-                    // A product's tag shows only when it can be bought and the store has returned
-                    // a non-empty price string. When the product can be bought, the label is still
-                    // set, even to an empty price.
-                    m_tag.SetActive(item2.Purchasable && !string.IsNullOrEmpty(productFormattedCost));
-                    if (item2.Purchasable)
-                    {
-                        m_price.text = productFormattedCost;
-                        // Product prices are already formatted by the store with their own
-                        // currency, so the currency sprite is hidden.
-                        m_currency.enabled = false;
-                    }
+                    m_price.text = productFormattedCost;
+                    // Product prices are already formatted by the store with their own
+                    // currency, so the currency sprite is hidden.
+                    m_currency.enabled = false;
                 }
             }
             else if (m_item.Unlocked)
@@ -114,16 +112,14 @@ public class ShopItem : ShopItemSeparator
 			
 			// Update tokens if necessary
 			UpdateTokens();
-            Item_CurrencyPack item_CurrencyPack = value as Item_CurrencyPack;
-            if (item_CurrencyPack != null)
+            Item_CurrencyPack currencyPack = value as Item_CurrencyPack;
+            if (currencyPack != null)
             {
                 m_description.enabled = true;
                 Locale locale = LocaleManager.Instance.locale;
-                m_description.text = string.Format(locale.GetLocalisedString("CURRENCY_FORMAT"), new object[]
-                {
-					item_CurrencyPack.Amount.ToString(), 
-                    locale.GetLocalisedString(CurrencyHelper.GetLanguageKey(item_CurrencyPack.CurrencyPackCurrency, item_CurrencyPack.Amount))
-                });
+                m_description.text = string.Format(locale.GetLocalisedString("CURRENCY_FORMAT"),
+					currencyPack.Amount.ToString(), 
+                    locale.GetLocalisedString(CurrencyHelper.GetLanguageKey(currencyPack.CurrencyPackCurrency, currencyPack.Amount)));
             }
             else
             {
@@ -254,16 +250,15 @@ public class ShopItem : ShopItemSeparator
         }
         // A random horizontal flip of -1 or 1 varies the plank look between entries. The even and
         // odd rows still get different sprites.
-        float num = ((UnityEngine.Random.Range(0f, 1f) > 0.5f) ? 1f : (-1f));
-        Vector3 localScale = new Vector3(num, 1f, 1f);
-        m_woodPanel.transform.localScale = localScale;
+        float flip = UnityEngine.Random.Range(0f, 1f) > 0.5f ? 1f : -1f;
+        m_woodPanel.transform.localScale = new Vector3(flip, 1f, 1f);
     }
 
     public void PopScale(bool tf)
     {
         if (tf)
         {
-            if ((bool)m_growTween)
+            if (m_growTween)
             {
                 // Resetting first restarts the tween from its start. Without it, repeated pops
                 // would resume from where the last one ended.
@@ -271,7 +266,7 @@ public class ShopItem : ShopItemSeparator
                 m_growTween.PlayForward();
             }
         }
-        else if ((bool)m_shrinkTween)
+        else if (m_shrinkTween)
         {
             m_shrinkTween.Reset();
             m_shrinkTween.PlayForward();
