@@ -15,20 +15,15 @@ public class LeaderboardScore : IComparable
     /// </summary>
     public int CompareTo(object obj)
     {
-        LeaderboardScore s2 = obj as LeaderboardScore;
-        if (s2 == null)
+        LeaderboardScore other = obj as LeaderboardScore;
+        if (other == null)
             return 1;
-        if (s2.score > this.score)
+        if (other.score > this.score)
             return 1;
-        else if (s2.score < this.score)
+        else if (other.score < this.score)
             return -1;
         else
-        {
-            int diff = s2.name.CompareTo(this.name);
-            if (diff != 0)
-                return diff;
-            return 0;
-        }
+            return other.name.CompareTo(this.name);
     }
 }
 [Serializable]
