@@ -156,14 +156,10 @@ public class NTP : MonoBehaviour
 
         while (!receiveDone && !failed && DateTime.UtcNow - request < replyTimeout)
             yield return null;
-        if (!receiveDone)
-        {
-            CloseClient();
-            yield break;
-        }
 
         CloseClient();
-        SaveState();
+        if (receiveDone)
+            SaveState();
     }
 
     private static void ConnectCallback(IAsyncResult ar)
